@@ -292,6 +292,7 @@ namespace KNmRPrsABD
 
             KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRPrsAWCF> client = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRPrsAWCF>(valueA, valueB);
             COM = client.Channel;
+            ((IClientChannel)COM).Faulted += OnChannelFaulted;
         }
 
         // Handle the Faulted event.

@@ -1,0 +1,18 @@
+// Stand-in for the data-provider interface (IAppServer) of the type library that the desktop host
+// registers. It can't be had here, so this library holds the seven AS_ members that KNmRPrsA
+// implements, with the same signatures, the way the interop assembly would.
+using System;
+
+namespace Midas
+{
+    public interface IAppServer
+    {
+        object AS_ApplyUpdates(String ProviderName, object Delta, Int32 MaxErrors, out Int32 ErrorCount, ref object OwnerData);
+        object AS_GetRecords(String ProviderName, Int32 Count, out Int32 RecsOut, Int32 Options, String CommandText, ref object Params, ref object OwnerData);
+        object AS_DataRequest(String ProviderName, object Data);
+        object AS_GetProviderNames();
+        object AS_GetParams(String ProviderName, ref object OwnerData);
+        object AS_RowRequest(String ProviderName, object Row, Int32 RequestType, ref object OwnerData);
+        void AS_Execute(String ProviderName, String CommandText, ref object Params, ref object OwnerData);
+    }
+}
