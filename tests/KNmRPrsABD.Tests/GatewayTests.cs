@@ -29,7 +29,7 @@ namespace KNmRPrsABD.Tests
             server.Stop();
         }
 
-        internal static int FreePort()
+        static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
