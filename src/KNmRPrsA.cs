@@ -27,6 +27,11 @@ namespace KNmRPrsABD
         private object g_data_in;
         private object g_data_out;
         /// <summary>
+        /// Last company sent by AsignaEmpresa, kept so that InicializaServer can send it again on a
+        /// new channel.
+        /// </summary>
+        private object g_empresa;
+        /// <summary>
         /// Text sent to the caller when a call times out or, in some methods, when the connection
         /// is lost.
         /// </summary>
@@ -271,24 +276,27 @@ namespace KNmRPrsABD
         #region Referente al llamado de los métodos del WCF.svc
 
         /// <summary>
-        /// Rebuilds the channel from the stored values and repeats the last login. Any nonzero
-        /// login result is raised with the service's error text. If no login has happened yet,
-        /// g_data_in is null.
+        /// Rebuilds the channel from the stored values, repeats the last login and selects the last
+        /// company again. Any nonzero login result, or a timeout (result 0 with the number 0 as
+        /// output), is raised with the error text. If no login has happened yet, g_data_in is null.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0 || g_data_out is int)
                 throw new COMException(g_Txterror);
+            if (g_empresa != null) AsignaEmpresa(g_empresa);
         }
 
         /// <summary>
-        /// Stores the two values so that a reconnect can rebuild the channel with them.
+        /// Stores the two values so that a reconnect can rebuild the channel with them. The previous
+        /// channel, if any, is aborted first.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (COM != null) ((IClientChannel)COM).Abort();
 
             KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRPrsAWCF> client = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRPrsAWCF>(valueA, valueB);
             COM = client.Channel;
@@ -512,8 +520,8 @@ namespace KNmRPrsABD
         #region Multiempresa
 
         /// <summary>
-        /// Selects the company for the current session. After a reconnect it must be sent again,
-        /// because the new session does not keep it.
+        /// Selects the company for the current session. A new session does not keep it, so it is
+        /// stored and InicializaServer sends it again after a reconnect.
         /// </summary>
         public void AsignaEmpresa(object pDataIN)
         {
@@ -521,6 +529,7 @@ namespace KNmRPrsABD
             {
                 object[] param_in = (object[])pDataIN;
                 COM.AsignaEmpresa(param_in);
+                g_empresa = pDataIN;
             }
 
             catch (FaultException e)

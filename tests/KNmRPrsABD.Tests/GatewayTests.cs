@@ -29,7 +29,7 @@ namespace KNmRPrsABD.Tests
             server.Stop();
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -89,6 +89,7 @@ namespace KNmRPrsABD.Tests
         public void AS_calls_log_in_again_on_a_new_channel_after_a_lost_connection()
         {
             Login();
+            gateway.AsignaEmpresa(new object[] { "EMPRESA01" });
             object ownerData = null;
             gateway.AS_ApplyUpdates("dspEmpleados", new object[] { "1001" }, 0, out _, ref ownerData);
             server.Stop();
@@ -97,6 +98,8 @@ namespace KNmRPrsABD.Tests
             object parameters = new object[] { "1001" };
             Assert.Null(gateway.AS_GetRecords("dspEmpleados", -1, out int recsOut, 0, "", ref parameters, ref ownerData));
             Assert.Equal(0, recsOut);
+            gateway.EjecutarSQL(new object[] { "SELECT COUNT(*) FROM EMPLEADOS" }, out object output, out _);
+            Assert.Equal("EMPRESA01", ((object[])output)[1]);
         }
 
         [Fact]
@@ -171,20 +174,27 @@ namespace KNmRPrsABD.Tests
 
     /// <summary>
     /// Against a listener that accepts and never answers, the binding's default timeouts end the
-    /// calls after about a minute; ProgramLogin and Procesar then return 0 with the text.
+    /// calls after about a minute; ProgramLogin and Procesar then return 0 with the text, and a
+    /// reconnect whose login times out raises it.
     /// </summary>
     public class TimeoutTests
     {
         [Fact]
-        public async Task ProgramLogin_and_Procesar_return_0_with_the_text_on_a_timeout()
+        public async Task ProgramLogin_and_Procesar_return_0_with_the_text_on_a_timeout_and_a_reconnect_raises_it()
         {
-            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            int port = GatewayTests.FreePort();
+            string server = "127.0.0.1:" + port;
+            AppServer.Program appServer = new AppServer.Program(port);
+            KNmRPrsA login = new KNmRPrsA(), process = new KNmRPrsA(), reconnect = new KNmRPrsA();
+            reconnect.Set_Appserver(server, "KNmRPrsAWCF");
+            Assert.Equal(0, reconnect.ProgramLogin(new object[] { "ana", "clave" }, out _, out _));
+            appServer.Stop();
+            TcpListener silent = new TcpListener(IPAddress.Loopback, port);
             silent.Start();
-            string server = "127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port;
-            KNmRPrsA login = new KNmRPrsA(), process = new KNmRPrsA();
             login.Set_Appserver(server, "KNmRPrsAWCF");
             process.Set_Appserver(server, "KNmRPrsAWCF");
 
+            Task reconnectTask = Task.Run(() => Assert.Throws<COMException>(() => reconnect.AS_GetProviderNames()));
             Task<(int, object, string)> loginTask = Task.Run(() => (login.ProgramLogin(new object[] { "ana", "clave" }, out object output, out string error), output, error));
             Task<(int, object, string)> processTask = Task.Run(() => (process.Procesar(new object[] { "LIQUIDACION" }, out object output, out string error), output, error));
             foreach ((int result, object output, string error) in await Task.WhenAll(loginTask, processTask))
@@ -193,6 +203,7 @@ namespace KNmRPrsABD.Tests
                 Assert.Equal(0, output);
                 Assert.False(string.IsNullOrEmpty(error));
             }
+            await reconnectTask;
             silent.Stop();
         }
     }
