@@ -14,7 +14,7 @@ namespace KNmRPrsABD
         /// <summary>
         /// Must be called first. It creates the channel that every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string service);
 
         /// <summary>
         /// Returns the service's result code. InicializaServer treats any nonzero value as a failed

@@ -19,7 +19,7 @@ namespace KNmRPrsABD
         /// replace it after a lost connection. The contract requires a session, so state set on one
         /// channel, such as the login or the chosen company, does not carry over to a new channel.
         /// </summary>
-        private ServiceReference.IKNmRPrsAWCF COM;
+        private ServiceReference.IKNmRPrsAWCF Channel;
         /// <summary>
         /// Last login input, kept so that InicializaServer can repeat the same login on a new
         /// channel.
@@ -37,8 +37,8 @@ namespace KNmRPrsABD
         /// </summary>
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_service;
 
         /// <summary>
         /// Sends a delta to the named provider. A null result comes back as DBNull because the COM
@@ -50,7 +50,7 @@ namespace KNmRPrsABD
             object result;
             try
             {
-                result = COM.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = Channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null) return DBNull.Value;
                 else return result;
             }
@@ -64,7 +64,7 @@ namespace KNmRPrsABD
                 // retries once. A second failure here is not caught, so it reaches the caller as
                 // the raw exception.
                 InicializaServer();
-                result = COM.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = Channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null) return DBNull.Value;
                 else return result;
             }
@@ -99,7 +99,7 @@ namespace KNmRPrsABD
             object result;
             try
             {
-                result = COM.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _params, ref OwnerData);
+                result = Channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _params, ref OwnerData);
                 // Params is reset to an empty string on return. Any parameter values the service
                 // sends back in _params are not passed on to the caller.
                 Params = "";
@@ -112,7 +112,7 @@ namespace KNmRPrsABD
             catch (CommunicationException e)
             {
                 InicializaServer();
-                result = COM.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _params, ref OwnerData);
+                result = Channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _params, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -145,7 +145,7 @@ namespace KNmRPrsABD
 
             try
             {
-                return COM.AS_DataRequest(ProviderName, param_in);
+                return Channel.AS_DataRequest(ProviderName, param_in);
             }
             catch (FaultException e)
             {
@@ -154,7 +154,7 @@ namespace KNmRPrsABD
             catch (CommunicationException e)
             {
                 InicializaServer();
-                return COM.AS_DataRequest(ProviderName, param_in);
+                return Channel.AS_DataRequest(ProviderName, param_in);
             }
             catch (TimeoutException e)
             {
@@ -170,7 +170,7 @@ namespace KNmRPrsABD
         {
             try
             {
-                return COM.AS_GetProviderNames();
+                return Channel.AS_GetProviderNames();
             }
             catch (FaultException e)
             {
@@ -179,7 +179,7 @@ namespace KNmRPrsABD
             catch (CommunicationException e)
             {
                 InicializaServer();
-                return COM.AS_GetProviderNames();
+                return Channel.AS_GetProviderNames();
             }
             catch (TimeoutException e)
             {
@@ -195,7 +195,7 @@ namespace KNmRPrsABD
         {
             try
             {
-                return COM.AS_GetParams(ProviderName, ref OwnerData);
+                return Channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -204,7 +204,7 @@ namespace KNmRPrsABD
             catch (CommunicationException e)
             {
                 InicializaServer();
-                return COM.AS_GetParams(ProviderName, ref OwnerData);
+                return Channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -220,7 +220,7 @@ namespace KNmRPrsABD
         {
             try
             {
-                return COM.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return Channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -229,7 +229,7 @@ namespace KNmRPrsABD
             catch (CommunicationException e)
             {
                 InicializaServer();
-                return COM.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return Channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -249,7 +249,7 @@ namespace KNmRPrsABD
         {
             try
             {
-                COM.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                Channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -282,25 +282,25 @@ namespace KNmRPrsABD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_service);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0 || g_data_out is int)
                 throw new COMException(g_Txterror);
             if (g_empresa != null) AsignaEmpresa(g_empresa);
         }
 
         /// <summary>
-        /// Stores the two values so that a reconnect can rebuild the channel with them. The previous
-        /// channel, if any, is aborted first.
+        /// Stores the server and the service name so that a reconnect can rebuild the channel with
+        /// them. The previous channel, if any, is aborted first.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            if (COM != null) ((IClientChannel)COM).Abort();
+            g_server = server;
+            g_service = service;
+            if (Channel != null) ((IClientChannel)Channel).Abort();
 
-            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRPrsAWCF> client = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRPrsAWCF>(valueA, valueB);
-            COM = client.Channel;
-            ((IClientChannel)COM).Faulted += OnChannelFaulted;
+            KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRPrsAWCF> client = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmRPrsAWCF>(server, service);
+            Channel = client.Channel;
+            ((IClientChannel)Channel).Faulted += OnChannelFaulted;
         }
 
         // Handle the Faulted event.
@@ -315,12 +315,12 @@ namespace KNmRPrsABD
         /// </summary>
         public void Dispose()
         {
-            if (COM != null)
+            if (Channel != null)
             {
-                if (((IClientChannel)COM).State == System.ServiceModel.CommunicationState.Faulted)
-                    ((IClientChannel)COM).Abort();
+                if (((IClientChannel)Channel).State == System.ServiceModel.CommunicationState.Faulted)
+                    ((IClientChannel)Channel).Abort();
                 else
-                    ((IClientChannel)COM).Close();
+                    ((IClientChannel)Channel).Close();
             }
         }
         #endregion
@@ -339,7 +339,7 @@ namespace KNmRPrsABD
                 // The input must be an object array, and it is not wrapped if it is DBNull.
                 object[] param_in = (object[])p_data_in;
                 object[] param_out;
-                int result = COM.ProgramLogin(param_in, out param_out, out p_txtError);
+                int result = Channel.ProgramLogin(param_in, out param_out, out p_txtError);
                 p_data_out = param_out;
                 return result;
             }
@@ -349,7 +349,7 @@ namespace KNmRPrsABD
             }
             catch (CommunicationException caught)
             {
-                if (((IClientChannel)COM).State != CommunicationState.Opened)
+                if (((IClientChannel)Channel).State != CommunicationState.Opened)
                 {
                     throw new COMException(caught.Message);
                 }
@@ -387,7 +387,7 @@ namespace KNmRPrsABD
             try
             {
                 object[] param_out;
-                int result = COM.Generic(param_in, out param_out);
+                int result = Channel.Generic(param_in, out param_out);
                 pDataOUT = param_out;
                 return result;
             }
@@ -412,7 +412,7 @@ namespace KNmRPrsABD
         {
             try
             {
-                return COM.BuscarFechaServidor();
+                return Channel.BuscarFechaServidor();
             }
             catch (FaultException e)
             {
@@ -436,7 +436,7 @@ namespace KNmRPrsABD
         {
             try
             {
-                COM.ActualizarSalidas(pStCodProg);
+                Channel.ActualizarSalidas(pStCodProg);
             }
 
             catch (FaultException e)
@@ -469,7 +469,7 @@ namespace KNmRPrsABD
                 object[] param_in = (object[])pArrPrograma;
                 object[] param_out;
 
-                COM.BuscarPathProgramaArreglo(param_in, pStParams, pStTipUsua, pStCodUsua, out param_out);
+                Channel.BuscarPathProgramaArreglo(param_in, pStParams, pStTipUsua, pStCodUsua, out param_out);
                 pDataOUT = param_out;
             }
 
@@ -495,7 +495,7 @@ namespace KNmRPrsABD
             try
             {
                 object[] param_in = (object[])pDataIN;
-                Int32 result = COM.GenerarRMT(param_in);
+                Int32 result = Channel.GenerarRMT(param_in);
                 return result;
             }
             catch (FaultException e)
@@ -528,7 +528,7 @@ namespace KNmRPrsABD
             try
             {
                 object[] param_in = (object[])pDataIN;
-                COM.AsignaEmpresa(param_in);
+                Channel.AsignaEmpresa(param_in);
                 g_empresa = pDataIN;
             }
 
@@ -556,7 +556,7 @@ namespace KNmRPrsABD
             {
                 object[] param_in = (object[])pDataIN;
                 object[] param_out;
-                Int32 result = COM.EjecutarSQL(param_in, out param_out, out pStError);
+                Int32 result = Channel.EjecutarSQL(param_in, out param_out, out pStError);
                 pDataOUT = param_out;
                 return result;
             }
@@ -588,7 +588,7 @@ namespace KNmRPrsABD
             {
                 object[] param_in = (object[])pDataIn;
                 object[] param_out;
-                Int32 result = COM.Progreso(param_in, out param_out, out pStError);
+                Int32 result = Channel.Progreso(param_in, out param_out, out pStError);
                 pDataOut = param_out;
 
                 return result;
@@ -621,7 +621,7 @@ namespace KNmRPrsABD
             {
                 object[] param_in = (object[])pDataIn;
                 object[] param_out;
-                Int32 result = COM.Procesar(param_in, out param_out, out pStError);
+                Int32 result = Channel.Procesar(param_in, out param_out, out pStError);
                 pDataOut = param_out;
                 return result;
             }
