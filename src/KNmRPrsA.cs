@@ -58,7 +58,7 @@ namespace KNmRPrsABD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 // After a lost connection, the method opens a new channel, logs in again and
                 // retries once. A second failure here is not caught, so it reaches the caller as
@@ -90,7 +90,7 @@ namespace KNmRPrsABD
             // The service receives an empty string instead of null.
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
-            if (Params is object[] && !(Params is DBNull)) _params = (object[])Params;
+            if (Params is object[]) _params = (object[])Params;
             else
             {
                 _params = new object[1];
@@ -109,7 +109,7 @@ namespace KNmRPrsABD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 result = Channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref _params, ref OwnerData);
@@ -151,7 +151,7 @@ namespace KNmRPrsABD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return Channel.AS_DataRequest(ProviderName, param_in);
@@ -176,7 +176,7 @@ namespace KNmRPrsABD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return Channel.AS_GetProviderNames();
@@ -201,7 +201,7 @@ namespace KNmRPrsABD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return Channel.AS_GetParams(ProviderName, ref OwnerData);
@@ -226,7 +226,7 @@ namespace KNmRPrsABD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException e)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return Channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -317,7 +317,7 @@ namespace KNmRPrsABD
         {
             if (Channel != null)
             {
-                if (((IClientChannel)Channel).State == System.ServiceModel.CommunicationState.Faulted)
+                if (((IClientChannel)Channel).State == CommunicationState.Faulted)
                     ((IClientChannel)Channel).Abort();
                 else
                     ((IClientChannel)Channel).Close();
@@ -347,13 +347,9 @@ namespace KNmRPrsABD
             {
                 throw new COMException(e.Message);
             }
-            catch (CommunicationException caught)
+            catch (CommunicationException e)
             {
-                if (((IClientChannel)Channel).State != CommunicationState.Opened)
-                {
-                    throw new COMException(caught.Message);
-                }
-                else throw new COMException(caught.Message);
+                throw new COMException(e.Message);
             }
             catch (TimeoutException e)
             {
@@ -495,8 +491,7 @@ namespace KNmRPrsABD
             try
             {
                 object[] param_in = (object[])pDataIN;
-                Int32 result = Channel.GenerarRMT(param_in);
-                return result;
+                return Channel.GenerarRMT(param_in);
             }
             catch (FaultException e)
             {
