@@ -35,7 +35,7 @@ namespace KNmRPrsABD
 
         #region Multiempresa
         /// <summary>
-        /// Applies only to the current session and is not sent again after a reconnect.
+        /// Applies to the current session; after a reconnect the gateway sends it again.
         /// </summary>
         void AsignaEmpresa(object pDataIN);
         int EjecutarSQL(Object pDataIN, out object pDataOUT, out string pStError);
